@@ -208,9 +208,11 @@ namespace TurboCharger
                 // Read data from the server.
                 int bytesRead = client.EndReceive(ar);
 
-                // A zero-byte read appends nothing; the loop still rearms below if the socket
-                // reports connected.
-                if (bytesRead > 0)
+                // A zero-byte read means the partner closed the link, which drops the socket
+                // so that the loop does not rearm below.
+                if (bytesRead == 0)
+                    Disconnect(client);
+                else
                 {
                     // There  might be more data, so store the data received so far.                    
                     state.stream.Write(state.buffer, 0, bytesRead);

@@ -146,8 +146,8 @@ namespace TurboCharger
                 // If this is an upload, retrieve FileName from the origin path.
                 if (Uploading)
                 {
-                    int pos = SourcePath.LastIndexOf("\\");
-                    // A path with no backslash, or with one only at index 0, is returned
+                    int pos = SourcePath.LastIndexOfAny(new char[] { '\\', '/' });
+                    // A path with no separator, or with one only at index 0, is returned
                     // unchanged.
                     if (pos > 0)
                     {
@@ -602,6 +602,18 @@ namespace TurboCharger
             FS.AddSegments(LoadedSegments);
             FS.AddSegments(writeBufferContent);
             return FS.GetFirstHole(Length);
+        }
+
+        /// <summary>
+        /// The missing ranges in FileSegments.GetHoles' form; ranges still in the write buffer
+        /// count as loaded, as they do in GetFirstHole.
+        /// </summary>
+        public string GetHoles()
+        {
+            FileSegments FS = new FileSegments();
+            FS.AddSegments(LoadedSegments);
+            FS.AddSegments(writeBufferContent);
+            return FS.GetHoles(Length);
         }
 
         public override string ToString()

@@ -39,10 +39,11 @@ namespace TurboCharger
                     bool found = false;
                     foreach (FileItem Item in this)
                     {
-                        // Doubled backslashes in the path are collapsed before comparing, so a
+                        // Doubled backslashes in the path are collapsed and the temp name's
+                        // backslashes read as this system's separator before comparing, so a
                         // file only survives if its path matches a queued item's temp name
                         // exactly.
-                        if (Item.GetTempFileName() == FI.FullName.Replace("\\\\", "\\"))
+                        if (Item.GetTempFileName().Replace('\\', Path.DirectorySeparatorChar) == FI.FullName.Replace("\\\\", "\\"))
                         {
                             found = true;
                             break;
@@ -139,7 +140,7 @@ namespace TurboCharger
                 foreach (FileItem Item in this)
                 {
                     // Aborted items and items with no status are never persisted.
-                    if (Item.Status != FileStatus.Aborted && Item.Status != FileStatus.None)
+                    if (Item.Status != FileStatus.Aborted && Item.Status != FileStatus.Unknown)
                     {
                         // Vollständig übertragene aber länger als 10 Tage alte Dateien nicht speichern
                         if (Item.Status != FileStatus.Completed

@@ -705,7 +705,7 @@ namespace TurboCharger
 				TCSettings.WriteBuffer=Convert.ToInt32(txtWriteBuffer.Text);
 				// A write buffer not larger than the packet size is stored as 0. SetConfig shows
 				// any value of 0 or less as an unchecked box with 1024 prefilled.
-				if(TCSettings.WriteBuffer<=TCSettings.PacketSize)
+				if(TCSettings.WriteBuffer*1024<=TCSettings.PacketSize)
 					TCSettings.WriteBuffer=0;
 			}
 			else

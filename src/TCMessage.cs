@@ -92,12 +92,12 @@ namespace TurboCharger
                 // Paraméterek
                 try
                 {
-                    while (stream.Position < stream.Length && list.Count < 10) // csak vegigolvas 10 param-et, hogy ne szalljon el vegtelen hosszal a ciklus!
+                    while (stream.Position < length && list.Count < 10) // csak vegigolvas 10 param-et, hogy ne szalljon el vegtelen hosszal a ciklus!
                     {
                         if ((this.Type == TCMessageType.RQSendFileSegment  || this.Type == TCMessageType.RQSendFileSegmentFast)  && list.Count == 2 ||
                             (this.Type == TCMessageType.RQSendFileSegment2 || this.Type == TCMessageType.RQSendFileSegmentFast2) && list.Count == 3) // Segment novelese, kevesebb explicit list.Count ellenorzessel
                         {//binaris kiolvasas
-                           long lengthRestOfPacket1 = stream.Length - stream.Position;
+                           long lengthRestOfPacket1 = length - stream.Position;
                            if (lengthRestOfPacket1 > 0)
                            {
                               byte[] buffer = new byte[lengthRestOfPacket1];
