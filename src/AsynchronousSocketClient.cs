@@ -358,17 +358,14 @@ namespace TurboCharger
         }
 
         /// <summary>
-        /// Closes every connected pooled socket, then empties the pool.
+        /// Closes every connected pooled socket, then empties the pool. It walks a copy, since a
+        /// socket that is closed drops out of the pool in its receive callback.
         /// </summary>
         public static void DisconnectAll()
         {
-            foreach (Socket client in OpenConnections.Values)
+            foreach (Socket client in new ArrayList(OpenConnections.Values))
             {
-                if (client.Connected)
-                {
-                    client.Shutdown(SocketShutdown.Both);
-                    client.Close();
-                }
+                Disconnect(client);
             }
             OpenConnections.Clear();
         }

@@ -276,6 +276,7 @@ namespace TurboCharger
 			this.btnSetReceivedFolder.TabIndex = 9;
 			this.btnSetReceivedFolder.Text = "...";
 			this.btnSetReceivedFolder.UseVisualStyleBackColor = true;
+			this.btnSetReceivedFolder.Click += new System.EventHandler(this.btnSetReceivedFolder_Click);
 			// 
 			// txtReceivedFolder
 			// 
@@ -301,6 +302,7 @@ namespace TurboCharger
 			this.btnSetTempFolder.TabIndex = 7;
 			this.btnSetTempFolder.Text = "...";
 			this.btnSetTempFolder.UseVisualStyleBackColor = true;
+			this.btnSetTempFolder.Click += new System.EventHandler(this.btnSetTempFolder_Click);
 			// 
 			// txtTempFolder
 			// 
@@ -857,6 +859,26 @@ namespace TurboCharger
 			if(FastPackets<0)
 				FastPackets=0;
 			txtFastPackets.Text=FastPackets.ToString();
+		}
+
+		private void btnSetTempFolder_Click(object sender, System.EventArgs e)
+		{
+			SelectFolder(txtTempFolder);
+		}
+
+		private void btnSetReceivedFolder_Click(object sender, System.EventArgs e)
+		{
+			SelectFolder(txtReceivedFolder);
+		}
+
+		private void SelectFolder(TextBox folder)
+		{
+			using(FolderBrowserDialog dialog=new FolderBrowserDialog())
+			{
+				dialog.SelectedPath=folder.Text;
+				if(dialog.ShowDialog(this)==DialogResult.OK)
+					folder.Text=dialog.SelectedPath;
+			}
 		}
 
 		private void chkWriteBuffer_CheckedChanged(object sender, System.EventArgs e)

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net.Sockets;
 using Xunit;
 
 namespace TurboCharger.Tests
@@ -71,7 +72,9 @@ namespace TurboCharger.Tests
                 Assert.Equal("peer", partner.Name);
                 Assert.Equal(peer.UniqueID, partner.UniqueID);
 
+                Socket link = partner.ActiveConnection;
                 peer.Dispose();
+                ProgramSide.WaitFor(() => !AsynchronousSocketClient.IsClientConnection(link));
                 me.Protocol.WakeUp();
                 ProgramSide.WaitFor(() => partner.Status == PartnerStatus.Offline);
             }
