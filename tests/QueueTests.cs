@@ -119,6 +119,28 @@ namespace TurboCharger.Tests
         }
 
         [Fact]
+        public void ClearingTempKeepsTheQueuedDownloads()
+        {
+            using (ProgramSide me = new ProgramSide(0))
+            {
+                FileItem item = new FileItem();
+                item.Uploading = false;
+                item.FileName = "kept.bin";
+                item.Length = 10;
+                item.Status = FileStatus.Running;
+                Assert.True(item.SaveFileSegment(0, new byte[10], 10));
+                item.CloseBuffer();
+                string stray = TCSettings.TempFolder + "\\stray.bin.tmp";
+                File.WriteAllText(stray, "x");
+                FileList files = new FileList();
+                files.Add(item);
+                files.ClearUnusedTempFiles();
+                Assert.True(File.Exists(item.GetTempFileName()));
+                Assert.False(File.Exists(stray));
+            }
+        }
+
+        [Fact]
         public void SpeedLimitCountsRecentUploads()
         {
             for (int i = 0; i < 100; i++)

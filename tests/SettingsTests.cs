@@ -55,6 +55,24 @@ namespace TurboCharger.Tests
         }
 
         [Fact]
+        public void DialogKeepsTheWriteBufferInKilobytes()
+        {
+            TCSettings.Name = "alice";
+            TCSettings.ActiveIP = false;
+            TCSettings.Language = "EN";
+            TCSettings.DebugLevel = 2;
+            TCSettings.AutoRun = false;
+            TCSettings.PacketSize = 65000;
+            TCSettings.WriteBuffer = 1024;
+            using (SettingsForm form = new SettingsForm())
+            {
+                form.SetConfig();
+                form.GetConfig();
+            }
+            Assert.Equal(1024, TCSettings.WriteBuffer);
+        }
+
+        [Fact]
         public void TranslatesByLanguage()
         {
             TCSettings.Language = "HU";
