@@ -29,8 +29,9 @@ namespace TurboCharger
         private static object lockSending = new object();
 
         /// <summary>
-        /// Returns true only after the message was sent and a receive loop was started; every
-        /// failure path returns false and leaves the failed-attempt count raised.
+        /// Returns true only after the message (unless its type is None) was sent and a receive
+        /// loop was started; every failure path returns false and leaves the failed-attempt count
+        /// raised.
         /// </summary>
         public static bool StartClient(Partner partner, TCMessage Msg)
         {
@@ -110,7 +111,13 @@ namespace TurboCharger
                         client.SendBufferSize = 32 * 1024;
                         client.ReceiveBufferSize = 32 * 1024;
                     }
-                    Send(client, Msg);
+                    // A message of type None only opens the link. A send that fails is a failed
+                    // attempt, and the socket is dropped.
+                    if (Msg.Type != TCMessageType.None && !Send(client, Msg))
+                    {
+                        Disconnect(client);
+                        return false;
+                    }
                     Receive(client);
                     // A success restarts the fallback cycle at the configured address.
                     partner.FailedConnectionAttempt = 0;

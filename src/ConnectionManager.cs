@@ -17,8 +17,9 @@ namespace TurboCharger
     internal static class ConnectionManager
     {
         /// <summary>
-        /// A single event and result slot: only one reply can be handed over at a time, and the
-        /// waiter checks type and socket after it wakes.
+        /// A single event and result slot: only one reply can be handed over at a time, so
+        /// SendAndReceive waits for one reply at a time, and the waiter checks type and socket
+        /// after it wakes.
         /// </summary>
         private static ManualResetEvent messageReceived = new ManualResetEvent(false);
         private static TCMessage receivedMessage = null;
@@ -26,6 +27,7 @@ namespace TurboCharger
         private static List<ExpectedMessageStruct> expectedMessage = new List<ExpectedMessageStruct>();
 
         private static object lockReceiveMessage = new object();
+        private static object lockSendAndReceive = new object();
 
         public const bool TCPIP = true;
         public const int PACKETTIMEOUT = 9000;  // ms
@@ -93,24 +95,28 @@ namespace TurboCharger
         const int MESSAGELOGSIZE = 100;
 
         /// <summary>
-        /// Called from socket callbacks and senders alike, with no locking.
+        /// Called from socket callbacks and senders alike, so the counters and the log are
+        /// changed under a lock.
         /// </summary>
         public static void TransmittedBytes(int bytes, bool upload)
         {
-            BytesTransmitted += bytes;
-            if (upload)
+            lock (MessageLogList)
             {
-                TotalUploadedBytes += bytes;
-                MessageLog messageLog;
-                messageLog.TimeStamp = DateTime.Now;
-                messageLog.Size = bytes;
-                MessageLogList.Add(messageLog);
-                if (MessageLogList.Count > MESSAGELOGSIZE)
-                    MessageLogList.RemoveAt(0);
-            }
-            else
-            {
-                TotalDownloadedBytes += bytes;
+                BytesTransmitted += bytes;
+                if (upload)
+                {
+                    TotalUploadedBytes += bytes;
+                    MessageLog messageLog;
+                    messageLog.TimeStamp = DateTime.Now;
+                    messageLog.Size = bytes;
+                    MessageLogList.Add(messageLog);
+                    if (MessageLogList.Count > MESSAGELOGSIZE)
+                        MessageLogList.RemoveAt(0);
+                }
+                else
+                {
+                    TotalDownloadedBytes += bytes;
+                }
             }
         }
 
@@ -130,33 +136,36 @@ namespace TurboCharger
         /// </summary>
         public static int CurrentOutgoingSpeed()
         {
-            if (MessageLogList.Count == 0)
-                return 0;
-
-            // The period below uses only time-of-day fields, so a log that starts on another day
-            // yields 0.
-            if (DateTime.Now.Day != MessageLogList[0].TimeStamp.Day)
-                return 0;
-
-            long size = 0;
-            foreach (MessageLog messageLog in MessageLogList)
+            lock (MessageLogList)
             {
-                size += messageLog.Size;
+                if (MessageLogList.Count == 0)
+                    return 0;
+
+                // The period below uses only time-of-day fields, so a log that starts on another day
+                // yields 0.
+                if (DateTime.Now.Day != MessageLogList[0].TimeStamp.Day)
+                    return 0;
+
+                long size = 0;
+                foreach (MessageLog messageLog in MessageLogList)
+                {
+                    size += messageLog.Size;
+                }
+
+                // Whole seconds; within the same second the period is 0 and the speed is reported as
+                // 0.
+                long period = 
+                    (((DateTime.Now.Second - MessageLogList[0].TimeStamp.Second)) +
+                    ((DateTime.Now.Minute - MessageLogList[0].TimeStamp.Minute) * 60) +
+                     ((DateTime.Now.Hour- MessageLogList[0].TimeStamp.Hour) * 60 * 60));
+
+                if (period <= 0)
+                    return 0;
+
+                int speed = (int) (size / period);
+
+                return speed;
             }
-
-            // Whole seconds; within the same second the period is 0 and the speed is reported as
-            // 0.
-            long period = 
-                (((DateTime.Now.Second - MessageLogList[0].TimeStamp.Second)) +
-                ((DateTime.Now.Minute - MessageLogList[0].TimeStamp.Minute) * 60) +
-                 ((DateTime.Now.Hour- MessageLogList[0].TimeStamp.Hour) * 60 * 60));
-
-            if (period <= 0)
-                return 0;
-
-            int speed = (int) (size / period);
-
-            return speed;
         }
 
         /// <summary>
@@ -238,6 +247,7 @@ namespace TurboCharger
         /// </summary>
         public static TCMessage SendAndReceive(Partner target, TCMessage msg, TCMessageType expectedAck)
         {
+            lock (lockSendAndReceive)
             try
             {
                 if (target == null) return null;
@@ -255,7 +265,9 @@ namespace TurboCharger
                     if (!target.ActiveIP)  // Partner is passive, don't try to connect
                         return null;
 
-                    if (!ConnectToPartner(target, msg))
+                    // Connects without sending, so that the message goes once, below, after its
+                    // reply is expected.
+                    if (!ConnectToPartner(target, new TCMessage(TCMessageType.None)))
                         return null;
                 }
 

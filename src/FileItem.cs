@@ -403,15 +403,14 @@ namespace TurboCharger
             }
             catch (IOException exc)
             {
-                // Only IO failures report false. Other exceptions below are logged and still
-                // report true.
+                // IO failures, like any other failure below, are logged and report false.
                 TCLogger.WriteError(exc);
                 return false;
             }
             catch (Exception exc1)
             {
                 TCLogger.WriteError(exc1);
-                return true;
+                return false;
             }
             return true;
         }
@@ -550,7 +549,7 @@ namespace TurboCharger
             {
                 Byte[] b = new byte[64000];
                 int l = 0;
-                int currentPosition = 0;
+                long currentPosition = 0;
                 int CRCPos = 0;
 
                 do
@@ -578,6 +577,8 @@ namespace TurboCharger
                     }
                 } while (l == 64000);
             }
+            // The last part ends at Length, which the position never reaches, so it is added here.
+            if (CRC.Length < (CRCSegments * 4)) CRC = CRC + CRCValue[0].ToString("X2") + CRCValue[1].ToString("X2");
             while (CRC.Length < (CRCSegments * 4)) CRC = CRC + "00";
             // The cache is cleared by DeleteTempFile.
             this.crc = CRC;

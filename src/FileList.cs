@@ -297,9 +297,10 @@ namespace TurboCharger
                         Item.Comment = Item.Comment.Replace("<br>", Environment.NewLine);
 
                         // Records with no comment line have the status in its place; if the
-                        // comment slot parses as a status, the comment is treated as empty and no
+                        // comment slot parses as a status and the next line is no status (a
+                        // status begins with a letter), the comment is treated as empty and no
                         // further line is read.
-                        if (Enum.IsDefined(typeof(FileStatus), Item.Comment))
+                        if (Enum.IsDefined(typeof(FileStatus), Item.Comment) && !char.IsLetter((char)SR.Peek()))
                         {
                             Item.Status = (FileStatus)Enum.Parse(typeof(FileStatus), Item.Comment);
                             Item.Comment = "";

@@ -108,10 +108,13 @@ namespace TurboCharger
         /// Gray for Aborted or Unknown overrides the direction colours; the first letter of Type
         /// picks red for 'U' and green for 'D'. Running and Recommend rows are shown bold.
         /// </summary>
+        private Font bold, regular;
+
         public void UpdateColors()
         {
-            Font bold = new Font(this.Font, FontStyle.Bold);
-            Font regular = new Font(this.Font, FontStyle.Regular);
+            // The fonts are made once and kept, as the timer calls this every second.
+            if (bold == null) bold = new Font(this.Font, FontStyle.Bold);
+            if (regular == null) regular = new Font(this.Font, FontStyle.Regular);
             foreach (DataGridViewRow row in this.Rows)
             {
                 // Every row must have a non-empty Type value; a null value or empty text throws

@@ -179,6 +179,8 @@ namespace TurboCharger
             FileSegment fs = new FileSegment(Start, End);
             Segments.Add(fs);
             bytesLoaded = -1;
+            // A new range may cover existing segments, which are merged into it.
+            CheckJoin(fs);
         }
 
         public bool CoverSegment(long Start, long End)

@@ -179,7 +179,16 @@ namespace TurboCharger
             InitializeComponent();
             Translator.Translate(this);
 
-            Partners.Load(FilePath(PARTNERS_FILE));
+            try
+            {
+                Partners.Load(FilePath(PARTNERS_FILE));
+            }
+            catch (Exception e)
+            {
+                // The partners read before the fault stay, and the user learns of the rest.
+                TCLogger.WriteError(e);
+                MessageBox.Show("Partner file is corrupt!", "Loading partners", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
             Files.Load(Partners, FilePath(QUEUE_FILE));
             Files.ClearUnusedTempFiles();
             lstPartners.DataSource = Partners;

@@ -142,7 +142,10 @@ namespace TurboCharger
             string[] v = version.Split(".".ToCharArray());
             int need = Convert.ToInt16(v[v.Length - 1]);
             v = this.clientVersion.Split(".".ToCharArray());
-            int has = Convert.ToInt16(v[v.Length - 1]);
+            // An unknown version, such as the empty default, has no version at all.
+            short has;
+            if (!Int16.TryParse(v[v.Length - 1], out has))
+                return false;
             if (has >= need)
                 return true;
             return false;

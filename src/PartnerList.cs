@@ -137,7 +137,9 @@ namespace TurboCharger
             }
             catch
             {
-                ;
+                // The caller learns that the file was not read whole, instead of taking part of
+                // the list for all of it.
+                throw;
             }
         }
     }

@@ -828,6 +828,13 @@ namespace TurboCharger
 				MessageBox.Show("The IP address is not valid");
 				return;
 			}
+			// GetConfig reads these boxes as numbers, and an emptied box is none.
+			if(this.optActiveIP.Checked && txtPort.Text=="" || txtPacketSize.Text=="" || txtFastPackets.Text=="" ||
+				chkWriteBuffer.Checked && txtWriteBuffer.Text=="" || !optNoBandwidthLimit.Checked && txtBandwidthLimit.Text=="")
+			{
+				MessageBox.Show("A number is missing");
+				return;
+			}
 			// Confirmation is asked only when an existing, non-empty name is changed. A first-time
 			// name is accepted without asking.
 			if(TCSettings.Name!=string.Empty && TCSettings.Name!=null && this.txtName.Text!=TCSettings.Name)

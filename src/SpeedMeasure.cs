@@ -83,7 +83,7 @@ namespace TurboCharger
                 if (TransmittedSeconds == 0)
                     CalculatedSpeed = 0;
                 else
-                    CalculatedSpeed = TransmittedBytes / 1024 / TransmittedSeconds;
+                    CalculatedSpeed = TransmittedBytes / 1024.0 / TransmittedSeconds;
             }
 
             return CalculatedSpeed;

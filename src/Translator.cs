@@ -41,16 +41,18 @@ namespace TurboCharger
             if (ctr is MenuStrip)
             {
                 MenuStrip menu = (MenuStrip)ctr;
-                foreach (ToolStripMenuItem tool in menu.Items)
+                foreach (ToolStripItem tool in menu.Items)
                 {
                     if (CanTranslate(tool.Text))
                         tool.Text = Translate(tool.Text);
 
-                    foreach (ToolStripItem subtool in tool.DropDownItems)
-                    {
-                        if (CanTranslate(subtool.Text))
-                            subtool.Text = Translate(subtool.Text);
-                    }
+                    // Only menu items have sub-items; separators, boxes and labels have none.
+                    if (tool is ToolStripDropDownItem)
+                        foreach (ToolStripItem subtool in ((ToolStripDropDownItem)tool).DropDownItems)
+                        {
+                            if (CanTranslate(subtool.Text))
+                                subtool.Text = Translate(subtool.Text);
+                        }
                 }
             }
             if (ctr is DataGridView)

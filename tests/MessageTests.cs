@@ -1,5 +1,8 @@
+using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net.Sockets;
+using System.Threading;
 using Xunit;
 
 namespace TurboCharger.Tests
@@ -47,6 +50,33 @@ namespace TurboCharger.Tests
                 partner.ActiveIP = true;
                 TCMessage reply = ConnectionManager.SendAndReceive(partner, new TCMessage(TCMessageType.RQPing, new object[] { "ping" }), TCMessageType.ACKPing);
                 Assert.Equal(new object[] { "pong", "ping" }, reply.Parameters);
+
+                // A second exchange waits for the first, so it does not wake on the first one's
+                // reply and spin until its own comes.
+                using (TestPeer slow = new TestPeer("slow"))
+                {
+                    slow.Listen(47103);
+                    Partner slowPartner = new Partner();
+                    slowPartner.IP = "127.0.0.1";
+                    slowPartner.Port = 47103;
+                    slowPartner.ActiveIP = true;
+                    TCMessage slowReply = null;
+                    Thread waiting = new Thread(delegate() { slowReply = ConnectionManager.SendAndReceive(slowPartner, new TCMessage(TCMessageType.RQVerifyCRC, new object[] { "f", "crc" }), TCMessageType.ACKVerifyCRC); });
+                    waiting.Start();
+                    slow.Accept();
+                    Assert.Equal(TCMessageType.RQVerifyCRC, slow.Receive().Type);
+                    reply = null;
+                    Thread fast = new Thread(delegate() { reply = ConnectionManager.SendAndReceive(partner, new TCMessage(TCMessageType.RQPing, new object[] { "ping" }), TCMessageType.ACKPing); });
+                    fast.Start();
+                    TimeSpan cpu = Process.GetCurrentProcess().TotalProcessorTime;
+                    Thread.Sleep(1000);
+                    Assert.True(Process.GetCurrentProcess().TotalProcessorTime - cpu < TimeSpan.FromMilliseconds(500));
+                    slow.Send(TCMessageType.ACKVerifyCRC, TCMessage.SUCCESS);
+                    waiting.Join();
+                    fast.Join();
+                    Assert.Equal(TCMessage.SUCCESS, slowReply.ResponseCode);
+                    Assert.Equal("pong", reply.ResponseCode);
+                }
 
                 partner.Disconnect();
                 partner.Port = 47102;

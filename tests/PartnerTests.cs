@@ -71,6 +71,8 @@ namespace TurboCharger.Tests
                 ProgramSide.WaitFor(() => partner.Status == PartnerStatus.Online);
                 Assert.Equal("peer", partner.Name);
                 Assert.Equal(peer.UniqueID, partner.UniqueID);
+                // The request that opened the link came once: the next is the answer to a ping.
+                Assert.Equal(TCMessageType.ACKPing, peer.Ask(TCMessageType.RQPing, TestPeer.VERSION).Type);
 
                 Socket link = partner.ActiveConnection;
                 peer.Dispose();
@@ -113,6 +115,13 @@ namespace TurboCharger.Tests
             Assert.Equal(new object[] { "bob", "127.0.0.1:47141", PartnerStatus.Offline, bob.LastSeen, "1.4.0.32", "uid", "127.0.0.1:47141" },
                 new object[] { b.Name, b.Address, b.Status, b.LastSeen, b.ClientVersion, b.UniqueID, b.LastKnownIP });
             Assert.Equal("(Passive)", loaded[1].Address);
+            // A partner whose version is not known yet gets no encrypted names.
+            Assert.True(loaded[0].CanEncrypt());
+            Assert.False(loaded[1].CanEncrypt());
+
+            // A file that cannot be read whole is not taken for the whole list.
+            File.WriteAllText(path, "bob\n127.0.0.1\nnot a port\n");
+            Assert.Throws<FormatException>(() => loaded.Load(path));
             File.Delete(path);
             File.Delete(path + ".bak");
         }

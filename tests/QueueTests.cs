@@ -49,11 +49,14 @@ namespace TurboCharger.Tests
                 loaded.Load(partners, path);
                 Assert.Equal("a", loaded[0].FileID);
 
+                // A comment that reads like a status is still a comment.
                 files.Add(Upload("c", FileStatus.NewToSend));
+                files[2].Comment = "Completed";
                 files.Save(path);
                 File.WriteAllText(path, "corrupt\n");
                 loaded.Load(partners, path);
                 Assert.Equal(2, loaded.Count);
+                Assert.Equal(new object[] { "Completed", FileStatus.NewToSend }, new object[] { loaded[1].Comment, loaded[1].Status });
             }
         }
 
@@ -81,6 +84,10 @@ namespace TurboCharger.Tests
             whole.MakeHoles("100-199,490-650");
             Assert.Equal("0-99,200-489,651-999", whole.SegmentList());
             Assert.Null(whole.GetFirstHole(100));
+            // A range over a whole segment takes its place.
+            whole.AddSegment(150, 500);
+            Assert.Equal("0-99,651-999,150-500", whole.SegmentList());
+            Assert.Equal(800, whole.BytesLoaded);
         }
 
         [Fact]
@@ -111,6 +118,8 @@ namespace TurboCharger.Tests
                 Assert.True(item.SaveFileSegment(1000, middle, 1000));
                 item.CloseBuffer();
                 Assert.Equal(3000, item.LoadedSegments.BytesLoaded);
+                // A segment that cannot be written is reported as such.
+                Assert.False(item.SaveFileSegment(4000, data, 1000));
                 item.CopyFile();
                 string target = TCSettings.ReceivedFolder + "\\file.bin";
                 Assert.Equal(data, File.ReadAllBytes(target));
@@ -143,6 +152,20 @@ namespace TurboCharger.Tests
         [Fact]
         public void SpeedLimitCountsRecentUploads()
         {
+            // Sockets count from their own threads while the window reads the speed.
+            long uploaded = ConnectionManager.TotalUploadedBytes;
+            Thread[] senders = new Thread[4];
+            for (int t = 0; t < senders.Length; t++)
+            {
+                senders[t] = new Thread(delegate() { for (int i = 0; i < 100000; i++) ConnectionManager.TransmittedBytes(1, true); });
+                senders[t].Start();
+            }
+            while (senders[0].IsAlive)
+                ConnectionManager.CurrentOutgoingSpeed();
+            foreach (Thread sender in senders)
+                sender.Join();
+            Assert.Equal(uploaded + 400000, ConnectionManager.TotalUploadedBytes);
+
             for (int i = 0; i < 100; i++)
                 ConnectionManager.TransmittedBytes(4000, true);
             Thread.Sleep(1100);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -70,6 +71,18 @@ namespace TurboCharger.Tests
                 form.GetConfig();
             }
             Assert.Equal(1024, TCSettings.WriteBuffer);
+
+            // An emptied port is refused before GetConfig reads it.
+            TCSettings.ActiveIP = true;
+            TCSettings.IP = "127.0.0.1";
+            using (SettingsForm form = new SettingsForm())
+            {
+                form.SetConfig();
+                form.Controls.Find("txtPort", true)[0].Text = "";
+                ProgramSide.CloseMessageBox();
+                typeof(SettingsForm).GetMethod("btnOK_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+                Assert.Equal(DialogResult.None, form.DialogResult);
+            }
         }
 
         [Fact]

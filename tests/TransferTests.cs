@@ -72,13 +72,17 @@ namespace TurboCharger.Tests
                 peer.Register();
                 peer.Ask(TCMessageType.RQStartSendFile, "f2", "x.bin", 4000, 0, "");
                 peer.Send(TCMessageType.RQSendFileSegmentFast, "f2", 0, Part(data, 0, 2000));
-                peer.Ask(TCMessageType.RQSendFileSegment, "f2", 2000, Part(data, 2000, 2000));
+                // The last byte arrives damaged.
+                byte[] tail = Part(data, 2000, 2000);
+                tail[1999] ^= 1;
+                peer.Ask(TCMessageType.RQSendFileSegment, "f2", 2000, tail);
 
-                // The CRC of the third part (bytes 21..30 of 4000 in 400 parts) is wrong.
+                // The CRC of the third part (bytes 21..30 of 4000 in 400 parts) is wrong, and the
+                // last part (3991..3999) differs.
                 string crc = SourceCRC(WriteFile(me, data), 4000);
                 crc = crc.Substring(0, 8) + "FFFF" + crc.Substring(12);
                 TCMessage reply = peer.Ask(TCMessageType.RQVerifyCRC, "f2", crc);
-                Assert.Equal(new object[] { TCMessage.ERROR, "21-30" }, reply.Parameters);
+                Assert.Equal(new object[] { TCMessage.ERROR, "21-30,3991-3999" }, reply.Parameters);
 
                 me.Files[0].Paused = true;
                 Assert.Equal(TCMessage.FILE_PAUSED, peer.Ask(TCMessageType.RQSendFileSegment, "f2", 21, Part(data, 21, 10)).ResponseCode);
